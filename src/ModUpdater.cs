@@ -71,7 +71,7 @@ namespace StardevLauncher
 
     internal static class ModUpdater
     {
-        public const string BaseUrl = "https://mods.launcher-host.example";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("STARDEV_BASE_URL") ?? "https://mods.launcher-host.example";
 
         // HttpClient ömrü boyunca (uygulama kapanana dek) bir kez hazırlanır.
         internal static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
