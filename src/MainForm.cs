@@ -661,11 +661,17 @@ internal sealed class MainForm : Form
     {
         using var bitmap = new Bitmap(32, 32);
         using (var g = Graphics.FromImage(bitmap)) Pixel.Sprout(g, 4, 1, 3.0f);
-        // The icon is built from a GDI handle created from the bitmap, so it does not depend on
-        // the bitmap being kept alive.
-        return Icon.FromHandle(bitmap.GetHicon());
+        // The icon is copied from a GDI handle created from the bitmap, so it does not depend on
+        // the bitmap being kept alive. The copy owns its own handle, so the borrowed one is
+        // destroyed.
+        var handle = bitmap.GetHicon();
+        using var borrowed = Icon.FromHandle(handle);
+        var icon = (Icon)borrowed.Clone();
+        DestroyIcon(handle);
+        return icon;
     }
 
+    [DllImport("user32.dll")] private static extern bool DestroyIcon(IntPtr hIcon);
     [DllImport("user32.dll")] private static extern bool ReleaseCapture();
     [DllImport("user32.dll")] private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 }
