@@ -25,8 +25,8 @@ namespace StardevLauncher
             {
                 // Only "gece" gives true; any other third argument gives false, and leaving it out
                 // gives null.
-                bool? override_ = args.Length >= 3 ? (bool?)(args[2] == "gece") : null;
-                using (var form = new MainForm(override_))
+                bool? forceNight = args.Length >= 3 ? args[2] == "gece" : null;
+                using (var form = new MainForm(forceNight))
                     form.RenderPreview(args[1]);
                 return;
             }
