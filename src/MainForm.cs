@@ -84,10 +84,9 @@ internal sealed class MainForm : Form
         minimizeButton = AddButton("_", new RectangleF(702, 5, 34, 24), Palette.Hex("#c98a4a"), smallFont, () => WindowState = FormWindowState.Minimized);
         closeButton = AddButton("X", new RectangleF(740, 5, 34, 24), Palette.Hex("#d0503c"), smallFont, Close);
 
-        var panel = PanelRect;
         // Picking a new folder triggers a full recheck. Cancelling the dialog leaves the current
         // state as it is.
-        changeButton = AddButton("Değiştir", new RectangleF(panel.Right - 26 - 92, panel.Y + 22, 92, 30), Palette.Hex("#c98a4a"), smallFont, async () => { if (AskForGamePath()) await RefreshAsync(); });
+        changeButton = AddButton("Değiştir", new RectangleF(PanelRect.Right - 26 - 92, PanelRect.Y + 22, 92, 30), Palette.Hex("#c98a4a"), smallFont, async () => { if (AskForGamePath()) await RefreshAsync(); });
         refreshButton = AddButton("Tekrar kontrol et", new RectangleF(50, 468, 196, 48), Palette.Hex("#c98a4a"), buttonFont, async () => await RefreshAsync());
         smapiButton = AddButton("SMAPI'yi indir", new RectangleF(260, 468, 176, 48), Palette.Hex("#e07b2a"), buttonFont, () => Process.Start(new ProcessStartInfo("https://smapi.io") { UseShellExecute = true }));
         playButton = AddButton("OYNA", new RectangleF(552, 456, 178, 62), Palette.Hex("#5aa84c"), bigButtonFont, LaunchGame);
@@ -567,12 +566,12 @@ internal sealed class MainForm : Form
             Pixel.FillNotched(g, Color.FromArgb(80, 0, 0, 0), Pixel.Offset(area, 0, depth), 4);
 
         Pixel.FillNotched(g, Pixel.Outline, area, 4);
-        var face2 = Pixel.Inset(area, 3);
-        Pixel.FillNotched(g, face, face2, 2);
-        using (var hi = new SolidBrush(Pixel.Lighten(face, 0.30f))) g.FillRectangle(hi, face2.X + 3, face2.Y, face2.Width - 6, 3);
-        using (var sh = new SolidBrush(Pixel.Darken(face, 0.25f))) g.FillRectangle(sh, face2.X + 3, face2.Bottom - 4, face2.Width - 6, 4);
+        var inner = Pixel.Inset(area, 3);
+        Pixel.FillNotched(g, face, inner, 2);
+        using (var hi = new SolidBrush(Pixel.Lighten(face, 0.30f))) g.FillRectangle(hi, inner.X + 3, inner.Y, inner.Width - 6, 3);
+        using (var sh = new SolidBrush(Pixel.Darken(face, 0.25f))) g.FillRectangle(sh, inner.X + 3, inner.Bottom - 4, inner.Width - 6, 4);
 
-        var text = b.Enabled ? Color.White : Color.FromArgb(200, 240, 235, 230);
+        var textColor = b.Enabled ? Color.White : Color.FromArgb(200, 240, 235, 230);
         var textRect = new RectangleF(area.X, area.Y - 1, area.Width, area.Height);
         if (b.PlayIcon)
         {
@@ -584,13 +583,13 @@ internal sealed class MainForm : Form
             float cy = area.Y + area.Height / 2 - 1;
             using (var shadow = new SolidBrush(Color.FromArgb(110, 0, 0, 0)))
                 g.FillPolygon(shadow, new[] { new PointF(startX + 1, cy - 10), new PointF(startX + 17, cy + 2), new PointF(startX + 1, cy + 12) });
-            using (var head = new SolidBrush(text))
+            using (var head = new SolidBrush(textColor))
                 g.FillPolygon(head, new[] { new PointF(startX, cy - 12), new PointF(startX + 16, cy), new PointF(startX, cy + 12) });
             textRect = new RectangleF(startX + 22, area.Y - 1, size.Width + 4, area.Height);
-            Pixel.Text(g, b.Text, b.Font, text, textRect, Pixel.Align(StringAlignment.Near, StringAlignment.Center), Color.FromArgb(110, 0, 0, 0), 2);
+            Pixel.Text(g, b.Text, b.Font, textColor, textRect, Pixel.Align(StringAlignment.Near, StringAlignment.Center), Color.FromArgb(110, 0, 0, 0), 2);
             return;
         }
-        Pixel.Text(g, b.Text, b.Font, text, textRect, Pixel.Align(StringAlignment.Center, StringAlignment.Center), Color.FromArgb(110, 0, 0, 0), 1.5f);
+        Pixel.Text(g, b.Text, b.Font, textColor, textRect, Pixel.Align(StringAlignment.Center, StringAlignment.Center), Color.FromArgb(110, 0, 0, 0), 1.5f);
     }
 
     // ------------------------------------------------------------------ hit testing
