@@ -1,8 +1,5 @@
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Text;
-using System.Runtime.Serialization.Json;
-using System.Windows.Forms;
 
 namespace StardevLauncher
 {
